@@ -161,9 +161,9 @@ namespace Siteminder_communicator.Services
             req.AvailStatusMessages.HotelCode = CalreZoConfig.Instance.EbXML.ToPartyid;
 
             List<AvailStatusMessageType> availStatusMessagees = new List<AvailStatusMessageType>();
-            // Only availability-count entries are sent; other inventory types in the model are
+            // Only room-type inventories are sent; other inventory types in the model are
             // dropped. An empty selection still sends a request with no messages.
-            foreach (VInventory inv in model.Inventories.FindAll(i => i.InvType == VInventory.Typ.AvailabilityCount))
+            foreach (VInventory inv in model.Inventories.FindAll(i => i.InvType == VInventory.Typ.Type))
             {
                 AvailStatusMessageType aStatus = new AvailStatusMessageType();
                 aStatus.StatusApplicationControl = new StatusApplicationControlType();
@@ -239,9 +239,9 @@ namespace Siteminder_communicator.Services
 
             List<RateAmountMessageType> rateAmountMessages = new List<RateAmountMessageType>();
 
-            // External rates are never sent. Amounts are always tagged EUR whatever currency the
-            // model uses.
-            foreach (VRateAmount rate in model.Rates.FindAll(i => i.InvType == VRateAmount.Typ.RateAmount && !i.IsExternal))
+            // Only room-type rates are sent, and external rates never. Amounts are always tagged
+            // EUR whatever currency the model uses.
+            foreach (VRateAmount rate in model.Rates.FindAll(i => i.InvType == VRateAmount.Typ.Type && !i.IsExternal))
             {
                 RateAmountMessageType tsta = new RateAmountMessageType();
                 rateAmountMessages.Add(tsta);
@@ -333,13 +333,13 @@ namespace Siteminder_communicator.Services
             switch (resa.ResStatus)
             {
                 case "Book":
-                    booking.Status = VBooking.BookingStatus.Created;
+                    booking.Status = VBooking.BookingStatus.Book;
                     break;
                 case "Cancel":
-                    booking.Status = VBooking.BookingStatus.Canceled;
+                    booking.Status = VBooking.BookingStatus.Cancel;
                     break;
                 case "Modify":
-                    booking.Status = VBooking.BookingStatus.Modified;
+                    booking.Status = VBooking.BookingStatus.Modify;
                     break;
                 default:
                     booking.Status = VBooking.BookingStatus.Unknown;
@@ -389,8 +389,7 @@ namespace Siteminder_communicator.Services
                 }
             }
 
-            // The first profile's phones are added as sent, nulls included. The address is filled
-            // into a local object that is not assigned to the booking.
+            // The first profile's phones are added as sent, nulls included.
             if ((resa.ResGlobalInfo.Profiles?.Length ?? 0) > 0)
             {
                 ProfilesTypeProfileInfo profile = resa.ResGlobalInfo.Profiles[0];
@@ -417,6 +416,7 @@ namespace Siteminder_communicator.Services
                     address.StateProv = ctt.StateProv?.Value ?? "";
                     address.CountryName = ctt.CountryName?.Value ?? "";
                     address.CompanyName = ctt.CompanyName?.Value ?? "";
+                    booking.address = address;
                 }
             }
 
@@ -555,11 +555,11 @@ namespace Siteminder_communicator.Services
         /// </summary>
         public void Send(ZalvarenObject obj)
         {
-            if (obj.ObjectType == ZalvarenObjectType.RateAmountNotif)
+            if (obj.ObjectType == ZalvarenObjectType.Rate)
             {
                 SendHotelRateAmountNotifRQ(obj.hotelRateAmountNotifRQ);
             }
-            else if (obj.ObjectType == ZalvarenObjectType.AvailabilityCountNotif)
+            else if (obj.ObjectType == ZalvarenObjectType.Inventory)
             {
                 SendHotelAvailNotifRQ(obj.hotelInvCountNotifRQ);
             }
@@ -651,17 +651,17 @@ namespace Siteminder_communicator.Services
             // unset.
             switch (booking.Status)
             {
-                case VBooking.BookingStatus.Created:
+                case VBooking.BookingStatus.Book:
                     notifHotel.ResStatus = "Book";
                     notifHotel.CreateDateTime = booking.Created ?? Now;
                     notifHotel.CreateDateTimeSpecified = true;
                     break;
-                case VBooking.BookingStatus.Canceled:
+                case VBooking.BookingStatus.Cancel:
                     notifHotel.ResStatus = "Cancel";
                     notifHotel.LastModifyDateTime = Now;
                     notifHotel.LastModifyDateTimeSpecified = true;
                     break;
-                case VBooking.BookingStatus.Modified:
+                case VBooking.BookingStatus.Modify:
                     notifHotel.ResStatus = "Modify";
                     notifHotel.LastModifyDateTime = Now;
                     notifHotel.LastModifyDateTimeSpecified = true;
