@@ -424,9 +424,9 @@ namespace Siteminder_communicator
             var wss = WebServicesSection.Current;
 
             // Clears the collection's private read-only flag, since Add is refused while it is
-            // set.
+            // set. Where the runtime has no such field (Mono), the collection is not read-only.
             typeof(ConfigurationElementCollection).GetField("bReadOnly",
-                BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wss.SoapExtensionTypes, false);
+                BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(wss.SoapExtensionTypes, false);
 
             wss.SoapExtensionTypes.Add(new SoapExtensionTypeElement(type, priority, group));
 
