@@ -105,8 +105,7 @@ namespace PmsXchange
         /// <summary>Moves each reservation named by the report to the delivered folder.</summary>
         static XElement Acknowledge(XElement request)
         {
-            var ids = request.Descendants(Ota + "HotelReservationID")
-                .Where(i => (string)i.Attribute("ResID_Type") == "14").Select(i => (string)i.Attribute("ResID_Value")).ToList();
+            var ids = request.Descendants(Ota + "HotelReservation").Select(ReservationId).ToList();
             var delivered = Directory.CreateDirectory(Path.Combine(folder, "delivered")).FullName;
             foreach (var id in ids)
             {
@@ -140,17 +139,20 @@ namespace PmsXchange
                 string.Join(",", days.Where(d => (string)element.Attribute(d) == "true")));
         }
 
+        static XElement Message(string name, params object[] content)
+        {
+            return new XElement(Ota + name, new XAttribute("Version", "1.0"), new XAttribute("TimeStamp", DateTime.Now), content);
+        }
+
         static XElement Reply(string name, params object[] content)
         {
-            return new XElement(Ota + name, new XAttribute("Version", "1.0"), new XAttribute("TimeStamp", DateTime.Now),
-                new XElement(Ota + "Success"), content);
+            return Message(name, new XElement(Ota + "Success"), content);
         }
 
         static XElement Error(string name, string message)
         {
             Console.WriteLine("Error: {0}", message);
-            return new XElement(Ota + name, new XAttribute("Version", "1.0"), new XAttribute("TimeStamp", DateTime.Now),
-                new XElement(Ota + "Errors", new XElement(Ota + "Error", new XAttribute("Type", "3"), message)));
+            return Message(name, new XElement(Ota + "Errors", new XElement(Ota + "Error", new XAttribute("Type", "3"), message)));
         }
     }
 }
