@@ -63,12 +63,11 @@ namespace Siteminder_communicator.Services
             {
                 if (_service == null)
                 {
-                    // This UsernameToken element is built but never attached to the security
-                    // header, which goes out with only MustUnderstand set.
+                    // The UsernameToken, in the security header's namespace, carries the login.
                     XmlDocument xmlDoc = new XmlDocument();
-                    XmlElement node = xmlDoc.CreateElement("UsernameToken");
-                    XmlElement nodeU = xmlDoc.CreateElement("Username");
-                    XmlElement nodeP = xmlDoc.CreateElement("Password");
+                    XmlElement node = xmlDoc.CreateElement("UsernameToken", Ns.Wsse);
+                    XmlElement nodeU = xmlDoc.CreateElement("Username", Ns.Wsse);
+                    XmlElement nodeP = xmlDoc.CreateElement("Password", Ns.Wsse);
                     nodeU.AppendChild(xmlDoc.CreateTextNode(CalreZoConfig.Instance.EbXML.Reservit_Login));
                     nodeP.AppendChild(xmlDoc.CreateTextNode(CalreZoConfig.Instance.EbXML.Reservit_Password));
 
@@ -78,6 +77,7 @@ namespace Siteminder_communicator.Services
                     SecurityHeaderType secEle = new SecurityHeaderType();
 
                     secEle.MustUnderstand = true;
+                    secEle.Any = any;
 
                     _service = new PmsXchangeService();
                     _service.Url = CalreZoConfig.Instance.EbXML.Url;

@@ -13,6 +13,7 @@ namespace PmsXchange
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace Ota = "http://www.opentravel.org/OTA/2003/05";
+        static readonly XNamespace Wsse = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
 
         static string hotelCode;
         static string folder;
@@ -36,8 +37,15 @@ namespace PmsXchange
                 XElement reply;
                 try
                 {
-                    var request = XDocument.Load(context.Request.InputStream).Root.Element(Soap + "Body").Elements().First();
-                    reply = Handle(request);
+                    var envelope = XDocument.Load(context.Request.InputStream).Root;
+                    // Each request carries the login in the UsernameToken of its Security header.
+                    var user = envelope.Descendants(Wsse + "UsernameToken").Elements(Wsse + "Username").FirstOrDefault();
+                    if (user == null)
+                    {
+                        throw new Exception("No UsernameToken in the Security header");
+                    }
+                    Console.WriteLine("User: {0}", user.Value);
+                    reply = Handle(envelope.Element(Soap + "Body").Elements().First());
                 }
                 catch (Exception e)
                 {

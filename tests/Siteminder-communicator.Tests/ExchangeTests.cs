@@ -32,6 +32,7 @@ namespace Siteminder_communicator.Tests
                 site.StartStub();
 
                 Assert.Contains("Hello Zalvaren", site.Run("-ping").Output);
+                Assert.Contains("User: user", site.Stub);
             }
         }
 

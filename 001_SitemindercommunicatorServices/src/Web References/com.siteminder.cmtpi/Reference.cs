@@ -68,6 +68,8 @@ namespace Siteminder_communicator.Services.com.siteminder.cmtpi
     [XmlRoot("Security", Namespace = Ns.Wsse)]
     public class SecurityHeaderType : SoapHeader
     {
+        [XmlAnyElement]
+        public System.Xml.XmlElement[] Any;
     }
 
     /// <summary>Version, EchoToken and TimeStamp, common to every OTA message.</summary>
