@@ -41,6 +41,7 @@ namespace SytaTro
 
         public static void LogError(this ILog log, Exception exception)
         {
+            // Only the message reaches the console; the log4net entry keeps the full exception.
             Console.WriteLine("ERROR: " + exception.Message);
             log.Error(exception);
         }

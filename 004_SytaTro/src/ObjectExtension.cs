@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Web;
 
@@ -44,17 +46,26 @@ namespace SytaTro
         /// </summary>
         /// <param name="objSource"></param>
         /// <param name="escapeFields"></param>
+        /// <param name="clones">the clones already made, by source object</param>
         /// <returns></returns>
-        public static object CloneObject(this object objSource, List<string> escapeFields = null)
+        public static object CloneObject(this object objSource, List<string> escapeFields = null, ConditionalWeakTable<object, object> clones = null)
         {
+            // Each object is cloned once, so a back-reference (a child holding its parent) points
+            // to the parent's clone instead of recursing without end.
+            clones = clones ?? new ConditionalWeakTable<object, object>();
+            if (clones.TryGetValue(objSource, out object done))
+                return done;
             // ceci permet de copier les attributs d'un objet vers un nouvelle instance
             Type t = objSource.GetType();
             // The type needs a parameterless constructor, otherwise Activator throws.
             object objDest = Activator.CreateInstance(t);
+            clones.Add(objSource, objDest);
             var props = t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (var property in props)
             {
-                if (property.CanWrite)
+                // An indexer (a list's or a dictionary's Item) takes arguments: the items are
+                // copied below instead.
+                if (property.CanWrite && property.GetIndexParameters().Length == 0)
                 {
                     // les types simples
                     if (property.PropertyType.IsValueType || property.PropertyType.IsEnum || property.PropertyType.Equals(typeof(string)))
@@ -77,12 +88,30 @@ namespace SytaTro
                         {
                             // Nested objects are cloned with the same escape list, so a field name
                             // applies at every depth.
-                            property.SetValue(objDest, objPropertyValue.CloneObject(escapeFields), null);
+                            property.SetValue(objDest, objPropertyValue.CloneObject(escapeFields, clones), null);
                         }
                     }
                 }
             }
+            if (objSource is IDictionary dictionary)
+            {
+                foreach (DictionaryEntry entry in dictionary)
+                    ((IDictionary)objDest).Add(entry.Key, CloneItem(entry.Value, escapeFields, clones));
+            }
+            else if (objSource is IList list)
+            {
+                foreach (object item in list)
+                    ((IList)objDest).Add(CloneItem(item, escapeFields, clones));
+            }
             return objDest;
+        }
+
+        /// <summary>
+        /// An item of a list or dictionary: simple values are kept, objects cloned.
+        /// </summary>
+        private static object CloneItem(object item, List<string> escapeFields, ConditionalWeakTable<object, object> clones)
+        {
+            return item == null || item is string || item.GetType().IsValueType ? item : item.CloneObject(escapeFields, clones);
         }
     }
 }

@@ -132,7 +132,7 @@ namespace SytaTro
 								PartRates(room, room.PerDayRates, ns)))),
 					new XElement(ns + "GuestCounts", PartGuestCountFct(room, ns)),
 					new XElement(ns + "TimeSpan",
-						new XAttribute("Start", (room.Arrival.HasValue ? room.Arrival.Value : DateTime.Now).ToString("yyyy-MM-ddThh:mm:ss.fffzzz")),
+						new XAttribute("Start", (room.Arrival.HasValue ? room.Arrival.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
 						new XAttribute("End", (room.Departure.HasValue ? room.Departure.Value : DateTime.Now).ToString("yyyy-MM-dd"))
 						),
 					new XElement(ns + "Total",
@@ -152,7 +152,7 @@ namespace SytaTro
 								room.GuestComment))),
 					new XElement(ns + "SpecialRequests",
 						new XElement(ns + "SpecialRequest",
-							new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddThh:mm:ss.fffzzz")),
+							new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
 							new XAttribute("RequestCode", "0"),
 							new XElement(ns + "Text", ""))
 						)
@@ -199,7 +199,7 @@ namespace SytaTro
 				var result = new List<object>();
 				foreach (var gp in booking.GlobalPhones)
 				{
-					result.Add(new XElement(ns + "Telephone", new XAttribute(ns + "PhoneNumber", gp)));
+					result.Add(new XElement(ns + "Telephone", new XAttribute("PhoneNumber", gp)));
 				}
 				return result.ToArray();
 			};
@@ -232,8 +232,7 @@ namespace SytaTro
 					// only inside the null check below.
 					foreach(var addLine in booking.address.AddressLine)
 					{
-						// AddressLine is created without the namespace, unlike its siblings.
-						addLines.Add(new XElement("AddressLine", addLine));
+						addLines.Add(new XElement(ns + "AddressLine", addLine));
 					}
 
 					return addLines.ToArray();
@@ -273,9 +272,9 @@ namespace SytaTro
 								new XElement(ns + "GuaranteeAccepted",
 									new XElement(ns + "PaymentCard",
 										new XAttribute("CardNumber", (pc.Number ?? "")), //ne peut pas etre NULL
-										new XAttribute("SeriesCode", pc.Series),
-										new XAttribute("CardType", pc.Typ.CodeReservit()),
-										new XAttribute("ExpireDate", pc.Expire),
+										new XAttribute("SeriesCode", pc.Series ?? ""),
+										new XAttribute("CardType", pc.Typ.CodeReservit() ?? ""),
+										new XAttribute("ExpireDate", pc.Expire ?? ""),
 										new XElement(ns + "CardHolderName", pc.Holder)
 									)
 								)
@@ -291,12 +290,10 @@ namespace SytaTro
 				);
 				result.Add(
 					new XElement(ns + "HotelReservationIDs",
-						new XElement(ns + "GuaranteesAccepted",
-							new XElement(ns + "HotelReservationID",
-								new XAttribute("ResID_Value", booking.Id),
-								new XAttribute("ResID_Source", booking.Source),
-								new XAttribute("ResID_SourceContext", "")
-							)
+						new XElement(ns + "HotelReservationID",
+							new XAttribute("ResID_Value", booking.Id ?? ""),
+							new XAttribute("ResID_Source", booking.Source),
+							new XAttribute("ResID_SourceContext", "")
 						)
 					)
 				);
@@ -329,7 +326,7 @@ namespace SytaTro
 						new XElement(ns + "HotelReservations",
 							new XElement(ns + "HotelReservation",
 								new XAttribute("RoomStayReservation", "true"),
-								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddThh:mm:ss.fffzzz") ),
+								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz") ),
 								new XElement(ns + "RoomStays",
 									PartRooms(booking, ns)
 								),
@@ -386,8 +383,8 @@ namespace SytaTro
 						new XElement(ns + "HotelReservations",
 							new XElement(ns + "HotelReservation",
 								new XAttribute("RoomStayReservation", "true"),
-								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddThh:mm:ss.fffzzz")),
-								new XAttribute("LastModifyDateTime", DateTime.Now.ToString("yyyy-MM-ddThh:mm:ss.fffzzz")),
+								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
+								new XAttribute("LastModifyDateTime", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
 								new XElement(ns + "ResGlobalInfo",
 									new XElement(ns + "Comments",
 										new XElement(ns + "Comment",
@@ -401,9 +398,9 @@ namespace SytaTro
 										),
 										new XElement(ns + "HotelReservationIDs",
 											new XElement(ns + "HotelReservationID",
-												new XAttribute("ResID_Value", booking.Id),
+												new XAttribute("ResID_Value", booking.Id ?? ""),
 												new XAttribute("ResID_Source", booking.Source),
-												new XAttribute("CancellationDate", DateTime.Now.ToString("yyyy-MM-ddThh:mm:ss.fffzzz"))
+												new XAttribute("CancellationDate", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz"))
 											)
 										)
 									)
@@ -422,7 +419,7 @@ namespace SytaTro
 
         private static class Constants
     	{
-    		public const string FullDateFormat = @"yyyy-MM-ddThh:mm:ss.fffzzz";
+    		public const string FullDateFormat = @"yyyy-MM-ddTHH:mm:ss.fffzzz";
     		public const string JustDateFormat = @"yyyy-MM-dd";
     	}
 

@@ -229,7 +229,7 @@ namespace SytaTro
                     var phoneResults = new List<object>();
                     foreach (var p in booking.GlobalPhones)
                     {
-                        phoneResults.Add(new XElement(ns + "Telephone", new XAttribute(ns + "PhoneNumber", p)));
+                        phoneResults.Add(new XElement(ns + "Telephone", new XAttribute("PhoneNumber", p)));
                     }
                     return phoneResults.ToArray();
                 };
@@ -271,7 +271,7 @@ namespace SytaTro
 
                             foreach (var addLine in booking.address.AddressLine)
                             {
-                                results.Add(new XElement("AddressLine", addLine));
+                                results.Add(new XElement(ns + "AddressLine", addLine));
                             }
                             return results.ToArray();
                         };
@@ -331,12 +331,10 @@ namespace SytaTro
                      );
                      results.Add(
                         new XElement(ns + "HotelReservationIDs",
-                            new XElement(ns + "GuaranteesAccepted",
-                                new XElement(ns + "HotelReservationID",
-                                    new XAttribute("ResID_Value", booking.Id),
-                                    new XAttribute("ResID_Source", booking.Source),
-                                    new XAttribute("ResID_SourceContext", "")
-                                )
+                            new XElement(ns + "HotelReservationID",
+                                new XAttribute("ResID_Value", booking.Id ?? ""),
+                                new XAttribute("ResID_Source", booking.Source),
+                                new XAttribute("ResID_SourceContext", "")
                             )
                         )
                     );
@@ -452,7 +450,7 @@ namespace SytaTro
                                   ),
                                   new XElement(ns + "HotelReservationIDs",
                                       new XElement(ns + "HotelReservationID",
-                                          new XAttribute("ResID_Value", booking.Id),
+                                          new XAttribute("ResID_Value", booking.Id ?? ""),
                                           new XAttribute("ResID_Source", booking.Source),
                                           new XAttribute("CancellationDate", DateTime.Now.ToString(Constants.FullDateFormat))
                                           )

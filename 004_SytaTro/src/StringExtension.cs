@@ -60,8 +60,7 @@ namespace SytaTro
  
                 Double.TryParse(str, out dRes);
 
-                // Leading signs and exponents are not allowed by these styles, so "-5" returns 0.
-                if (Double.TryParse(str, NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands, en_US, out dRes))
+                if (Double.TryParse(str, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, en_US, out dRes))
                 {
                     return dRes;
                 }

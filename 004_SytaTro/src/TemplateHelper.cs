@@ -33,12 +33,14 @@ namespace SytaTro
             RegisterViewModel(model.GetType());
             // The name is a manifest resource of this assembly. An unknown name yields a null
             // stream.
-            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(templateName);
-            var reader = new StreamReader(stream);
-            var template = Template.Parse(reader.ReadToEnd());
-            // The model's properties become top-level template variables.
-            var result = template.Render(Hash.FromAnonymousObject(model));
-            return result;
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(templateName))
+            using (var reader = new StreamReader(stream))
+            {
+                var template = Template.Parse(reader.ReadToEnd());
+                // The model's properties become top-level template variables.
+                var result = template.Render(Hash.FromAnonymousObject(model));
+                return result;
+            }
         }
     }
 }

@@ -71,8 +71,9 @@ namespace SytaTro
             //sans déclaration xml, le fichier est lu en iso-8859-1 et converti en utf-8
             using (StreamReader sr = new StreamReader(fi.FullName))
             {
-                // An empty file makes ReadLine return null, so this throws.
-                if (sr.ReadLine().StartsWith("<?xml"))
+                // An empty file has no first line: it is read as a file without declaration, and
+                // LoadXml rejects it.
+                if ((sr.ReadLine() ?? "").StartsWith("<?xml"))
                 {
                     xmlString = System.IO.File.ReadAllText(fi.FullName);
                 }

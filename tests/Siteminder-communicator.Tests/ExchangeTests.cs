@@ -57,6 +57,27 @@ namespace Siteminder_communicator.Tests
         }
 
         [Fact]
+        public void SendReadsTheSampleLayoutAndMessagesWithoutInvType()
+        {
+            using (var site = new Site())
+            {
+                site.StartStub();
+                ToSend(site, "avail.xml", "<OTA_HotelInvCountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2006/01\"><Inventories HotelCode=\"HOTEL1\">"
+                    + "<Inventory InvCode=\"DBL-BAR\"><StatusApplicationControl Start=\"2027-02-01\" End=\"2027-02-03\" InvType=\"Type\" Sun=\"1\" />"
+                    + "<InvCounts><InvCount Count=\"2\" /></InvCounts></Inventory>"
+                    + "<Inventory><StatusApplicationControl InvCode=\"STD-BAR\" /></Inventory></Inventories></OTA_HotelInvCountNotifRQ>");
+                ToSend(site, "rate.xml", "<OTA_HotelRateAmountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2006/01\"><RateAmountMessages HotelCode=\"HOTEL1\">"
+                    + "<RateAmountMessage><StatusApplicationControl InvCode=\"STD-BAR\" /></RateAmountMessage></RateAmountMessages></OTA_HotelRateAmountNotifRQ>");
+
+                site.Run("-sendall");
+
+                Assert.Equal(new[] { "avail.xml", "rate.xml" }, site.Files("envoye"));
+                Assert.Contains("Avail DBL-BAR BAR 2027-02-01..2027-02-03 Sun limit 2", site.Stub);
+                Assert.DoesNotContain("STD-BAR", site.Stub);
+            }
+        }
+
+        [Fact]
         public void SendOfAnotherRootOrForAnotherHotelEndsInErrorDir()
         {
             using (var site = new Site())
@@ -140,6 +161,9 @@ namespace Siteminder_communicator.Tests
                 var address = doc.Descendants(Ota + "ResGlobalInfo").Single().Descendants(Ota + "Address").Single();
                 Assert.Equal("Lyon", (string)address.Element(Ota + "CityName"));
                 Assert.Equal("Martin Conseil", (string)address.Element(Ota + "CompanyName"));
+                Assert.Equal("12 rue des Lilas", (string)address.Element(Ota + "AddressLine"));
+                Assert.Equal("+33 1 23 45 67 89", (string)address.Parent.Element(Ota + "Telephone").Attribute("PhoneNumber"));
+                Assert.Equal("SM1001", (string)doc.Descendants(Ota + "HotelReservationIDs").Single().Element(Ota + "HotelReservationID").Attribute("ResID_Value"));
             }
         }
 

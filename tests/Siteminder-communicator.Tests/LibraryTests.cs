@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Siteminder_communicator.Services;
+using SytaTro;
 using SytaTro.Model;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
 using UglyToad.PdfPig.Writer;
@@ -34,6 +37,30 @@ namespace Siteminder_communicator.Tests
             Assert.Null(SiteminderService.Instance.FindCvv(new VBooking { Id = "../outside" }));
             Assert.True(File.Exists(outside));
             File.Delete(outside);
+        }
+
+        public class Node
+        {
+            public string Name { get; set; }
+            public Node Parent { get; set; }
+            public List<Node> Children { get; set; } = new List<Node>();
+            public Dictionary<string, int> Counts { get; set; } = new Dictionary<string, int>();
+        }
+
+        [Fact]
+        public void CloneObjectCopiesListsDictionariesAndBackReferences()
+        {
+            var parent = new Node { Name = "parent", Counts = { ["rooms"] = 2 } };
+            parent.Children.Add(new Node { Name = "child", Parent = parent });
+
+            var clone = (Node)parent.CloneObject();
+
+            Assert.NotSame(parent, clone);
+            Assert.Equal(2, clone.Counts["rooms"]);
+            var child = clone.Children.Single();
+            Assert.NotSame(parent.Children[0], child);
+            Assert.Equal("child", child.Name);
+            Assert.Same(clone, child.Parent);
         }
 
         [Fact]

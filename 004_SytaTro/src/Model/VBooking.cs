@@ -123,9 +123,8 @@ namespace SytaTro.Model
                     case BookingStatus.Book: return "Initiate";
                     case BookingStatus.Modify: return "Modify";
                     case BookingStatus.Cancel: return "Cancel";
-                    // Unknown falls back to the type name from object.ToString, not to a status
-                    // word.
-                    default: return this.ToString();
+                    // Unknown is written as its own name.
+                    default: return Status.ToString();
                 }
 
             }

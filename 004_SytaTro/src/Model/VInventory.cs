@@ -72,17 +72,18 @@ namespace SytaTro.Model
             if (nodeStatusControl != null)
             {
                 //Get InvType
-                string sType = nodeStatusControl.Attributes["InvType"].Value;
-                // Any InvType value other than "Type" or "Category" leaves InvType as None. A
-                // missing InvType attribute throws, since Value is read without a null check.
+                string sType = nodeStatusControl.Attributes["InvType"]?.Value;
+                // Any InvType value other than "Type" or "Category", or none, leaves InvType as
+                // None.
                 switch (sType)
                 {
                     case "Type": InvType = Typ.Type; break;
                     case "Category": InvType = Typ.Category; break;
                 }
 
-                // Get InvCode 
-                String invCode = nodeStatusControl.Attributes["InvCode"]?.Value ?? "";
+                // Get InvCode, on StatusApplicationControl or, as in the sample of
+                // VHotelInvCountNotifRQ, on the Inventory element
+                String invCode = nodeStatusControl.Attributes["InvCode"]?.Value ?? nodeInventory.GetAttribute("InvCode");
 
                 // if "-" contain
                 // get RoomType = value[0]
@@ -116,12 +117,12 @@ namespace SytaTro.Model
                     this.Stop = date;
                 }
 
-                // A weekday is included only when its attribute is exactly "1"; an absent
-                // attribute counts as "0", and values such as "true" are ignored.
+                // A weekday is included when its attribute is "1" or "true"; an absent
+                // attribute counts as "0".
                 Action<string, DayOfWeek> code = (dayStr, day) =>
                 {
                     string dayValue = nodeStatusControl.Attributes[dayStr]?.Value ?? "0";
-                    if (dayValue == "1")
+                    if (dayValue == "1" || dayValue == "true")
                     {
                         Days.Add(day);
                     }

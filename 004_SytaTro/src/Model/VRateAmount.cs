@@ -61,7 +61,7 @@ namespace SytaTro.Model
             if (nodeSac != null)
             {
                 // CHAMBRE ?
-                if (nodeSac.Attributes["InvType"].Value == "Type")
+                if (nodeSac.Attributes["InvType"]?.Value == "Type")
                 {
                     InvType = Typ.Type;
                 }
@@ -104,9 +104,10 @@ namespace SytaTro.Model
                     // Valid days
                     Action<string, DayOfWeek> testDay = (dayStr, day) =>
                     {
-                        // A day counts only when its attribute is exactly "1"; a missing attribute
+                        // A day counts when its attribute is "1" or "true"; a missing attribute
                         // counts as not set. Note the OTA names "Weds" and "Thur".
-                        if ((nodeFirstRate.Attributes[dayStr]?.Value ?? "0") == "1")
+                        string dayValue = nodeFirstRate.Attributes[dayStr]?.Value ?? "0";
+                        if (dayValue == "1" || dayValue == "true")
                         {
                             Days.Add(day);
                         }
