@@ -29,8 +29,8 @@ namespace Siteminder_communicator
         static extern Boolean FreeConsole();
 
         /// <summary>
-        /// Returns whether the configuration file exists, not whether it loaded. Invalid XML is
-        /// logged and still yields true, so callers go on after a failed load.
+        /// Returns whether the configuration file exists and loaded. Invalid XML is logged and
+        /// yields false.
         /// </summary>
         static bool ReadConfiguration()
         {
@@ -51,6 +51,7 @@ namespace Siteminder_communicator
                 {
                     log.ErrorFormat("Fichier de configuration Xml invalide: {0}", e.Message);
                     Console.WriteLine("Fichier de configuration Xml invalide: {0}", e.Message);
+                    return false;
                 }
             }
             else
@@ -139,7 +140,8 @@ namespace Siteminder_communicator
                     break;
 
                 case CommandLineLaunchMode.Test:
-                    if (ReadConfiguration())
+                    // A file that failed to load is reported too.
+                    if (ReadConfiguration() || CalreZoConfig.Instance.loadingInfo != null)
                     {
                         CalreZoConfig.Instance.echoTestConfig();
                     }
