@@ -111,7 +111,6 @@ namespace SytaTro
 		/// </summary>
 		private object[] PartRooms(VBooking booking, XNamespace ns)
 		{
-			var html = new StringBuilder();
 			var result = new List<object>();
 			foreach (var room in booking.Rooms)
 			{				
@@ -132,8 +131,8 @@ namespace SytaTro
 								PartRates(room, room.PerDayRates, ns)))),
 					new XElement(ns + "GuestCounts", PartGuestCountFct(room, ns)),
 					new XElement(ns + "TimeSpan",
-						new XAttribute("Start", (room.Arrival.HasValue ? room.Arrival.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
-						new XAttribute("End", (room.Departure.HasValue ? room.Departure.Value : DateTime.Now).ToString("yyyy-MM-dd"))
+						new XAttribute("Start", (room.Arrival.HasValue ? room.Arrival.Value : DateTime.Now).ToString(Constants.FullDateFormat)),
+						new XAttribute("End", (room.Departure.HasValue ? room.Departure.Value : DateTime.Now).ToString(Constants.JustDateFormat))
 						),
 					new XElement(ns + "Total",
 						new XAttribute("AmountAfterTax",room.TotalAmountAfterTaxes.ToEnString()),
@@ -152,7 +151,7 @@ namespace SytaTro
 								room.GuestComment))),
 					new XElement(ns + "SpecialRequests",
 						new XElement(ns + "SpecialRequest",
-							new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
+							new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString(Constants.FullDateFormat)),
 							new XAttribute("RequestCode", "0"),
 							new XElement(ns + "Text", ""))
 						)
@@ -171,8 +170,8 @@ namespace SytaTro
 			foreach (var rate in rates)
 			{
 				result.Add(new XElement(ns + "Rate",
-					new XAttribute("EffectiveDate", rate.StayDate.ToString("yyyy-MM-dd")),
-					new XAttribute("ExpireDate", rate.ExpireDate.ToString("yyyy-MM-dd")),
+					new XAttribute("EffectiveDate", rate.StayDate.ToString(Constants.JustDateFormat)),
+					new XAttribute("ExpireDate", rate.ExpireDate.ToString(Constants.JustDateFormat)),
 					new XAttribute("AgeQualifyingCode", "0"),
 					new XElement(ns + "Base",
 						new XAttribute("CurrencyCode", room.PerDayRateCurrency),
@@ -326,7 +325,7 @@ namespace SytaTro
 						new XElement(ns + "HotelReservations",
 							new XElement(ns + "HotelReservation",
 								new XAttribute("RoomStayReservation", "true"),
-								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz") ),
+								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString(Constants.FullDateFormat) ),
 								new XElement(ns + "RoomStays",
 									PartRooms(booking, ns)
 								),
@@ -383,8 +382,8 @@ namespace SytaTro
 						new XElement(ns + "HotelReservations",
 							new XElement(ns + "HotelReservation",
 								new XAttribute("RoomStayReservation", "true"),
-								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
-								new XAttribute("LastModifyDateTime", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz")),
+								new XAttribute("CreateDateTime", (booking.Created.HasValue ? booking.Created.Value : DateTime.Now).ToString(Constants.FullDateFormat)),
+								new XAttribute("LastModifyDateTime", DateTime.Now.ToString(Constants.FullDateFormat)),
 								new XElement(ns + "ResGlobalInfo",
 									new XElement(ns + "Comments",
 										new XElement(ns + "Comment",
@@ -400,7 +399,7 @@ namespace SytaTro
 											new XElement(ns + "HotelReservationID",
 												new XAttribute("ResID_Value", booking.Id ?? ""),
 												new XAttribute("ResID_Source", booking.Source),
-												new XAttribute("CancellationDate", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz"))
+												new XAttribute("CancellationDate", DateTime.Now.ToString(Constants.FullDateFormat))
 											)
 										)
 									)
