@@ -148,7 +148,7 @@ namespace Siteminder_communicator.Services
         private void SendHotelAvailNotifRQ(VHotelInvCountNotifRQ model)
         {
             SourceType pos = new SourceType();
-            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid }; ;
+            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid };
 
             OTA_HotelAvailNotifRQ req = new OTA_HotelAvailNotifRQ();
             req.Version = 1.0m;
@@ -213,10 +213,6 @@ namespace Siteminder_communicator.Services
                     log.Error(error.ToString());
                     throw new Exception(error.ToString());
                 }
-                else if (item is SuccessType)
-                {
-                    int nbrSucess = response.Items.Length;
-                }
             }
         }
 
@@ -225,7 +221,7 @@ namespace Siteminder_communicator.Services
         private void SendHotelRateAmountNotifRQ(VHotelRateAmountNotifRQ model)
         {
             SourceType pos = new SourceType();
-            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid }; ;
+            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid };
 
             OTA_HotelRateAmountNotifRQ req = new OTA_HotelRateAmountNotifRQ();
             req.Version = 1.0m;
@@ -243,15 +239,15 @@ namespace Siteminder_communicator.Services
             // EUR whatever currency the model uses.
             foreach (VRateAmount rate in model.Rates.FindAll(i => i.InvType == VRateAmount.Typ.Type && !i.IsExternal))
             {
-                RateAmountMessageType tsta = new RateAmountMessageType();
-                rateAmountMessages.Add(tsta);
+                RateAmountMessageType rateMessage = new RateAmountMessageType();
+                rateAmountMessages.Add(rateMessage);
 
-                tsta.StatusApplicationControl = new StatusApplicationControlType();
-                tsta.StatusApplicationControl.InvTypeCode = string.Format("{0}-{1}", rate.RoomType, rate.Product);
-                tsta.StatusApplicationControl.RatePlanCode = rate.Product;
+                rateMessage.StatusApplicationControl = new StatusApplicationControlType();
+                rateMessage.StatusApplicationControl.InvTypeCode = string.Format("{0}-{1}", rate.RoomType, rate.Product);
+                rateMessage.StatusApplicationControl.RatePlanCode = rate.Product;
 
                 RateAmountMessageTypeRate rat = new RateAmountMessageTypeRate();
-                tsta.Rates = new RateAmountMessageTypeRate[] { rat };
+                rateMessage.Rates = new RateAmountMessageTypeRate[] { rat };
                 rat.Mon = rate.Days.Contains(DayOfWeek.Monday);
                 rat.Tue = rate.Days.Contains(DayOfWeek.Tuesday);
                 rat.Weds = rate.Days.Contains(DayOfWeek.Wednesday);
@@ -294,10 +290,6 @@ namespace Siteminder_communicator.Services
                     }
                     log.Error(error.ToString());
                     throw new Exception(error.ToString());
-                }
-                else if (item is SuccessType)
-                {
-                    int nbrSucess = response.Items.Length;
                 }
             }
         }
@@ -433,8 +425,8 @@ namespace Siteminder_communicator.Services
             {
                 VRoomStay roomStay = new VRoomStay();
                 booking.Rooms.Add(roomStay);
-                roomStay.Arrival = (stay.TimeSpan.Start ?? "").StrToDateTime("yyyy-MM-dd");
-                roomStay.Departure = (stay.TimeSpan.End ?? "").StrToDateTime("yyyy-MM-dd");
+                roomStay.Arrival = (stay.TimeSpan.Start ?? "").StrToDateTime(Constants.JustDateFormat);
+                roomStay.Departure = (stay.TimeSpan.End ?? "").StrToDateTime(Constants.JustDateFormat);
 
                 if (resa.ResGlobalInfo.Comments != null && resa.ResGlobalInfo.Comments.Count() > 0)
                 {
@@ -576,7 +568,7 @@ namespace Siteminder_communicator.Services
         {
             List<VBooking> bookings = new List<VBooking>();
             SourceType pos = new SourceType();
-            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid }; ;
+            pos.RequestorID = new SourceTypeRequestorID() { Type = "22", ID = CalreZoConfig.Instance.EbXML.FromPartyid };
 
             OTA_ReadRQ req = new OTA_ReadRQ();
             req.Version = 1.0m;
@@ -692,10 +684,6 @@ namespace Siteminder_communicator.Services
                     }
                     log.Error(error.ToString());
                     throw new Exception(error.ToString());
-                }
-                else if (item is SuccessType)
-                {
-                    int nbrSucess = response.Items.Length;
                 }
             }
         }
