@@ -39,7 +39,6 @@ namespace SytaTro
             if (Directory.Exists(CalreZoConfig.Instance.CalreZo.ToSendDir))
             {
                 Console.WriteLine("Fichiers à envoyer");
-                var di = new DirectoryInfo(CalreZoConfig.Instance.CalreZo.ToSendDir);
                 var kvToSend = FetchFilesToSend(true);
 
                 if (kvToSend.Count == 0)

@@ -54,12 +54,8 @@ namespace SytaTro
             {
                 CultureInfo en_US = CultureInfo.CreateSpecificCulture("en-US");
 
-                string separatorToUse = CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
-
                 string str = input.Replace(",", ".");
  
-                Double.TryParse(str, out dRes);
-
                 if (Double.TryParse(str, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, en_US, out dRes))
                 {
                     return dRes;

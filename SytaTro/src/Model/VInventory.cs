@@ -92,9 +92,9 @@ namespace SytaTro.Model
                 {
                     // Only the first two parts are used: "DBL-BB-NR" gives RoomType "DBL" and
                     // Product "BB". A leading "-" gives an empty RoomType.
-                    var temp = invCode.Split('-');
-                    this.RoomType = temp[0];
-                    this.Product = temp[1];
+                    var parts = invCode.Split('-');
+                    this.RoomType = parts[0];
+                    this.Product = parts[1];
                 }
                 else
                 {
@@ -119,7 +119,7 @@ namespace SytaTro.Model
 
                 // A weekday is included when its attribute is "1" or "true"; an absent
                 // attribute counts as "0".
-                Action<string, DayOfWeek> code = (dayStr, day) =>
+                Action<string, DayOfWeek> testDay = (dayStr, day) =>
                 {
                     string dayValue = nodeStatusControl.Attributes[dayStr]?.Value ?? "0";
                     if (dayValue == "1" || dayValue == "true")
@@ -128,15 +128,15 @@ namespace SytaTro.Model
                     }
                 };
 
-                code("Mon", DayOfWeek.Monday);
-                code("Tue", DayOfWeek.Tuesday);
+                testDay("Mon", DayOfWeek.Monday);
+                testDay("Tue", DayOfWeek.Tuesday);
                 // Attribute names are read as written here ("Weds", "Thur"), so an element using
                 // other spellings sets no day for them.
-                code("Weds", DayOfWeek.Wednesday);
-                code("Thur", DayOfWeek.Thursday);
-                code("Fri", DayOfWeek.Friday);
-                code("Sat", DayOfWeek.Saturday);
-                code("Sun", DayOfWeek.Sunday);
+                testDay("Weds", DayOfWeek.Wednesday);
+                testDay("Thur", DayOfWeek.Thursday);
+                testDay("Fri", DayOfWeek.Friday);
+                testDay("Sat", DayOfWeek.Saturday);
+                testDay("Sun", DayOfWeek.Sunday);
             }
 
             // x:InvCounts > x:InvCount
