@@ -120,7 +120,7 @@ namespace QuataDor
                     {
                         // The argument is used as given, relative to the working directory, unlike
                         // Send, which looks in ToSendDir.
-                        var fi = new FileInfo(commandlineHelper.fica);
+                        var fi = new FileInfo(commandlineHelper.FileToSend);
                         try
                         {
                             var httpTransportLayer = new HttpTransportLayer(fi.FullName);
@@ -145,7 +145,7 @@ namespace QuataDor
                         {
                             // If the argument is an absolute path, Path.Combine returns it
                             // unchanged and ToSendDir is ignored.
-                            var filename = Path.Combine(CalreZoConfig.Instance.CalreZo.ToSendDir, commandlineHelper.fica);
+                            var filename = Path.Combine(CalreZoConfig.Instance.CalreZo.ToSendDir, commandlineHelper.FileToSend);
                             var httpTransportLayer = new HttpTransportLayer(filename);
                             httpTransportLayer.Execute();
                         }
